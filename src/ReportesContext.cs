@@ -95,9 +95,7 @@ namespace Api.Context
         }
 
         /// <summary>
-        /// Same columns as the general capture report plus IdEstatus. That extra column is parsed
-        /// with int.Parse, so a NULL or non-numeric id_estatus throws, and the rows after it are
-        /// lost while those already read are still returned.
+        /// Same columns as the general capture report plus IdEstatus. A NULL id_estatus becomes 0.
         /// </summary>
         public List<EstructuraReportes> ReporteDiario(ParametrosReportes ParametrosReportes)
         {
@@ -143,7 +141,7 @@ namespace Api.Context
                                 MontoCobrado = reader["monto_cobrado"].ToString(),
                                 LineaCredito = reader["linea_credito"].ToString(),
                                 Observaciones = reader["observaciones"].ToString(),
-                                IdEstatus = int.Parse(reader["id_estatus"].ToString()),
+                                IdEstatus = string.IsNullOrEmpty(reader["id_estatus"].ToString()) ? 0 : int.Parse(reader["id_estatus"].ToString()),
                                 FechaCapturista = reader["fecha_capturista"].ToString(),
                                 NombreCapturista = reader["nombre_capturista"].ToString(),
                                 Estatus = reader["estatus"].ToString(),

@@ -216,8 +216,12 @@ namespace Api.Tests
         [Fact]
         public async Task ReporteDiario_ListsBranchesWithStatusIds()
         {
-            var filas = await f.Post<List<EstructuraReportes>>("Reportes/ReporteDiario", Rango(f.SucursalA + "," + f.SucursalB));
-            Assert.Equal(new[] { run + "inicio 2", run + "otra 2", run + "fin 3" }, filas.Select(r => r.IdCuenta + " " + r.IdEstatus));
+            // A capture with no status yet, in a branch of this test alone, is listed with 0.
+            int sinEstatus = f.Nadie + 1;
+            f.Sql("INSERT INTO capturistas (id_capturista, nombre, id_sucursal) VALUES (@o, @n, @o)", ("@o", sinEstatus), ("@n", "Sin " + run));
+            f.Sql("INSERT INTO captura (id_cuenta, capturista, fecha_capturista) VALUES (@c, @o, '2024-04-25 13:00:00')", ("@c", run + "nulo"), ("@o", sinEstatus));
+            var filas = await f.Post<List<EstructuraReportes>>("Reportes/ReporteDiario", Rango(f.SucursalA + "," + f.SucursalB + "," + sinEstatus));
+            Assert.Equal(new[] { run + "inicio 2", run + "otra 2", run + "nulo 0", run + "fin 3" }, filas.Select(r => r.IdCuenta + " " + r.IdEstatus));
         }
 
         [Fact]
