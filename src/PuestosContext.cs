@@ -59,7 +59,7 @@ namespace Api.Context
                             {
                                 IdPuesto = int.Parse(reader["id_puesto"].ToString()),
                                 Puesto = reader["puesto"].ToString(),
-                                Activo = reader["activo"].ToString().Equals("1") ? true : false
+                                Activo = reader["activo"].ToString().Equals("1")
                             });
                         }
                     }
