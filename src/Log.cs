@@ -4,8 +4,7 @@ using System.IO;
 namespace Api.Models.Log
 {
     /// <summary>
-    /// Levels of a log line. Error is level 3, the number that PuestosContext and
-    /// ReportesContext pass directly.
+    /// Levels of a log line.
     /// </summary>
     public static class Tipo
     {

@@ -68,7 +68,7 @@ namespace Api.Context
                 {
                     // Errors are logged at level 3 and not rethrown, so callers never see an
                     // exception from this method.
-                    log.RegistraLog("PuestosContext-ObtienePuestos, Error: " + ex.Message, 3);
+                    log.RegistraLog("PuestosContext-ObtienePuestos, Error: " + ex.Message, Tipo.Error);
                 }
 
                 return puestos;
@@ -99,7 +99,7 @@ namespace Api.Context
                 }
                 catch (Exception ex)
                 {
-                    log.RegistraLog("PuestosContext-InsertaPuesto, Error: " + ex.Message, 3);
+                    log.RegistraLog("PuestosContext-InsertaPuesto, Error: " + ex.Message, Tipo.Error);
                 }
             }
         }
@@ -133,7 +133,7 @@ namespace Api.Context
                 }
                 catch (Exception ex)
                 {
-                    log.RegistraLog("PuestosContext-ActualizaPuesto, Error: " + ex.Message, 3);
+                    log.RegistraLog("PuestosContext-ActualizaPuesto, Error: " + ex.Message, Tipo.Error);
                 }
             }
         }

@@ -87,7 +87,7 @@ namespace Api.Context
                 }
                 catch (Exception ex)
                 {
-                    log.RegistraLog("ReportesContext-ReporteCapturaDratarel, Error: " + ex.Message, 3);
+                    log.RegistraLog("ReportesContext-ReporteCapturaDratarel, Error: " + ex.Message, Tipo.Error);
                 }
 
                 return Reportes;
@@ -154,7 +154,7 @@ namespace Api.Context
                 }
                 catch (Exception ex)
                 {
-                    log.RegistraLog("ReportesContext-ReporteDiario, Error: " + ex.Message, 3);
+                    log.RegistraLog("ReportesContext-ReporteDiario, Error: " + ex.Message, Tipo.Error);
                 }
 
                 return Reportes;
@@ -204,7 +204,7 @@ namespace Api.Context
                 }
                 catch (Exception ex)
                 {
-                    log.RegistraLog("ReportesContext-ReporteCaptura, Error: " + ex.Message, 3);
+                    log.RegistraLog("ReportesContext-ReporteCaptura, Error: " + ex.Message, Tipo.Error);
                 }
 
                 return Reportes;
@@ -251,7 +251,7 @@ namespace Api.Context
                 }
                 catch (Exception ex)
                 {
-                    log.RegistraLog("ReportesContext-ReporteEjecutivos, Error: " + ex.Message, 3);
+                    log.RegistraLog("ReportesContext-ReporteEjecutivos, Error: " + ex.Message, Tipo.Error);
                 }
 
                 return Reportes;
@@ -302,7 +302,7 @@ namespace Api.Context
                 }
                 catch (Exception ex)
                 {
-                    log.RegistraLog("ReportesContext-PromedioRetencion, Error: " + ex.Message, 3);
+                    log.RegistraLog("ReportesContext-PromedioRetencion, Error: " + ex.Message, Tipo.Error);
                 }
 
                 return PromedioRetencion;
@@ -347,7 +347,7 @@ namespace Api.Context
                 }
                 catch (Exception ex)
                 {
-                    log.RegistraLog("ReportesContext-ObtieneRetencion, Error: " + ex.Message, 3);
+                    log.RegistraLog("ReportesContext-ObtieneRetencion, Error: " + ex.Message, Tipo.Error);
                 }
 
                 return PromedioRetencion;
@@ -392,7 +392,7 @@ namespace Api.Context
                 }
                 catch (Exception ex)
                 {
-                    log.RegistraLog("ReportesContext-CuentaCaptura, Error: " + ex.Message, 3);
+                    log.RegistraLog("ReportesContext-CuentaCaptura, Error: " + ex.Message, Tipo.Error);
                 }
 
                 return PromedioRetencion;
