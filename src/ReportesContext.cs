@@ -360,7 +360,7 @@ namespace Api.Context
         /// </summary>
         public PromedioReporte CuentaCaptura(ParametrosReportes ParametrosReportes)
         {
-            PromedioReporte PromedioRetencion = new PromedioReporte();
+            PromedioReporte CuentaCaptura = new PromedioReporte();
 
             using (MySqlConnection cnn = GetConnection())
             {
@@ -386,7 +386,7 @@ namespace Api.Context
                         {
                             // The value is parsed as a double, so a count such as 42 comes back as
                             // 42.0. No Tipo parameter is sent to this procedure.
-                            PromedioRetencion.Promedio = string.IsNullOrEmpty(reader["cuenta"].ToString()) ? 0 : double.Parse(reader["cuenta"].ToString());
+                            CuentaCaptura.Promedio = string.IsNullOrEmpty(reader["cuenta"].ToString()) ? 0 : double.Parse(reader["cuenta"].ToString());
                         }
                     }
                 }
@@ -395,7 +395,7 @@ namespace Api.Context
                     log.RegistraLog("ReportesContext-CuentaCaptura, Error: " + ex.Message, Tipo.Error);
                 }
 
-                return PromedioRetencion;
+                return CuentaCaptura;
             }
         }
 
